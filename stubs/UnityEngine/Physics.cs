@@ -62,8 +62,11 @@ namespace UnityEngine
         private Shape2D shape;
         private Rigidbody2D body;
         private int bodyStamp = -1;
+        // Broad phase bookkeeping (see Physics2D): the grid cells it sits in, and the last query that saw it.
+        internal bool gridded;
+        internal int cx0, cy0, cx1, cy1, seen;
 
-        protected Collider2D() { id = ++nextId; All.Add(this); }
+        protected Collider2D() { id = ++nextId; All.Add(this); Physics2D.Added(this); }
 
         public bool isTrigger { get; set; }
 
@@ -93,10 +96,10 @@ namespace UnityEngine
                     Vector3 right = own.rotation * Vector3.right;
                     shape = Compute(own.position, new Vector2(right.x, right.y), own.lossyScale);
                     int n = 0;
-                    for (Transform t = own; t != null; t = t.parent) n++;
+                    for (Transform t = own; !ReferenceEquals(t, null); t = t.parent) n++;
                     if (chain.Length != n) chain = new Link[n];
                     n = 0;
-                    for (Transform t = own; t != null; t = t.parent)
+                    for (Transform t = own; !ReferenceEquals(t, null); t = t.parent)
                         chain[n++] = new Link { t = t, p = t.localPosition, r = t.localRotation, s = t.localScale };
                     shapeDirty = false;
                 }
@@ -107,7 +110,7 @@ namespace UnityEngine
         private bool ChainUnchanged()
         {
             int i = 0;
-            for (Transform t = transform; t != null; t = t.parent, i++)
+            for (Transform t = transform; !ReferenceEquals(t, null); t = t.parent, i++)
             {
                 if (i >= chain.Length) return false;
                 Link l = chain[i];
@@ -152,13 +155,22 @@ namespace UnityEngine
 
     public static class Physics2D
     {
+        // Broad phase. Colliders without a body (walls) sit in a grid of square cells, refreshed once
+        // per epoch (each fixed step, each frame, each SyncTransforms); colliders with a body, new
+        // ones and huge ones are "loose" and looked at by every query. Every candidate's shape is
+        // re-validated against its transforms before the exact test.
+        private const float CellSize = 4f;
+        private const int MaxCells = 1024;
+        private static readonly Dictionary<long, List<Collider2D>> grid = new Dictionary<long, List<Collider2D>>();
+        private static readonly List<Collider2D> loose = new List<Collider2D>();
+        private static readonly List<Collider2D> candidates = new List<Collider2D>();
+        private static int epoch = 1, gridEpoch, lastFrame = -1, queryStamp;
+
         private static HashSet<long> touching = new HashSet<long>();
-        private static readonly List<Collider2D> live = new List<Collider2D>();
-        private static readonly List<Shape2D> liveShapes = new List<Shape2D>();
         private static readonly List<Collider2D> entered = new List<Collider2D>();
 
-        // Positions live in transforms, so there is nothing to push.
-        public static void SyncTransforms() { }
+        // Positions live in transforms; this only starts a new broad-phase epoch.
+        public static void SyncTransforms() { epoch++; }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) =>
             Cast(origin, 0f, direction, distance);
@@ -170,12 +182,11 @@ namespace UnityEngine
         {
             Shape2D probe = Circle(point, Math.Max(0f, radius));
             var found = new List<Collider2D>();
-            foreach (Collider2D c in Collider2D.All)
+            Gather(probe.c.x - probe.r, probe.c.y - probe.r, probe.c.x + probe.r, probe.c.y + probe.r);
+            foreach (Collider2D c in candidates)
             {
-                if (c == null || !c.enabled || ReferenceEquals(c.gameObject, null)) continue;
                 Shape2D s = c.Shape;
-                if (!BoundsOverlap(s, probe) || !c.InWorld) continue;
-                if (Overlap(s, probe)) found.Add(c);
+                if (BoundsOverlap(s, probe) && c.InWorld && Overlap(s, probe)) found.Add(c);
             }
             return found.ToArray();
         }
@@ -189,12 +200,12 @@ namespace UnityEngine
             Vector2 end = origin + d * length;
             float minX = Math.Min(origin.x, end.x) - radius, maxX = Math.Max(origin.x, end.x) + radius;
             float minY = Math.Min(origin.y, end.y) - radius, maxY = Math.Max(origin.y, end.y) + radius;
+            Gather(minX, minY, maxX, maxY);
 
             RaycastHit2D best = default;
             float bestT = float.PositiveInfinity;
-            foreach (Collider2D c in Collider2D.All)
+            foreach (Collider2D c in candidates)
             {
-                if (c == null || !c.enabled || ReferenceEquals(c.gameObject, null)) continue;
                 Shape2D s = c.Shape;
                 if (s.c.x + s.ex < minX || s.c.x - s.ex > maxX || s.c.y + s.ey < minY || s.c.y - s.ey > maxY) continue;
                 if (!c.InWorld) continue;
@@ -211,12 +222,102 @@ namespace UnityEngine
             return best;
         }
 
+        // Fills candidates with the live, enabled colliders that may touch the given bounds.
+        private static void Gather(float minX, float minY, float maxX, float maxY)
+        {
+            Refresh();
+            candidates.Clear();
+            int stamp = ++queryStamp;
+            foreach (Collider2D c in loose) Consider(c, stamp);
+            if (!CellRange(minX, minY, maxX, maxY, out int x0, out int y0, out int x1, out int y1))
+            {
+                foreach (Collider2D c in Collider2D.All) if (c.gridded) Consider(c, stamp);
+                return;
+            }
+            for (int x = x0; x <= x1; x++)
+                for (int y = y0; y <= y1; y++)
+                    if (grid.TryGetValue(Key(x, y), out List<Collider2D> cell))
+                        foreach (Collider2D c in cell) Consider(c, stamp);
+        }
+
+        private static void Consider(Collider2D c, int stamp)
+        {
+            if (c.seen == stamp) return;
+            c.seen = stamp;
+            if (c == null || ReferenceEquals(c.gameObject, null) || !c.enabled) return;
+            candidates.Add(c);
+        }
+
+        private static long Key(int x, int y) => ((long)x << 32) | (uint)y;
+
+        private static bool CellRange(float minX, float minY, float maxX, float maxY, out int x0, out int y0, out int x1, out int y1)
+        {
+            x0 = y0 = x1 = y1 = 0;
+            if (!(Math.Abs(minX) < 1e6f && Math.Abs(minY) < 1e6f && Math.Abs(maxX) < 1e6f && Math.Abs(maxY) < 1e6f)) return false;
+            x0 = (int)MathF.Floor(minX / CellSize); y0 = (int)MathF.Floor(minY / CellSize);
+            x1 = (int)MathF.Floor(maxX / CellSize); y1 = (int)MathF.Floor(maxY / CellSize);
+            return (long)(x1 - x0 + 1) * (y1 - y0 + 1) <= MaxCells;
+        }
+
+        // Once per epoch: drop destroyed colliders and put each body-less one in the cells of its bounds.
+        private static void Refresh()
+        {
+            if (Host.Frame != lastFrame) { lastFrame = Host.Frame; epoch++; }
+            if (gridEpoch == epoch) return;
+            gridEpoch = epoch;
+            loose.Clear();
+            List<Collider2D> all = Collider2D.All;
+            int kept = 0;
+            for (int i = 0; i < all.Count; i++)
+            {
+                Collider2D c = all[i];
+                if (c == null)
+                {
+                    if (c.gridded) Ungrid(c);
+                    continue;
+                }
+                all[kept++] = c;
+                bool want = !ReferenceEquals(c.gameObject, null) && ReferenceEquals(c.Body, null);
+                int x0 = 0, y0 = 0, x1 = 0, y1 = 0;
+                if (want)
+                {
+                    Shape2D s = c.Shape;
+                    want = CellRange(s.c.x - s.ex, s.c.y - s.ey, s.c.x + s.ex, s.c.y + s.ey, out x0, out y0, out x1, out y1);
+                }
+                if (c.gridded && (!want || x0 != c.cx0 || y0 != c.cy0 || x1 != c.cx1 || y1 != c.cy1)) Ungrid(c);
+                if (want && !c.gridded)
+                {
+                    c.gridded = true;
+                    c.cx0 = x0; c.cy0 = y0; c.cx1 = x1; c.cy1 = y1;
+                    for (int x = x0; x <= x1; x++)
+                        for (int y = y0; y <= y1; y++)
+                        {
+                            long key = Key(x, y);
+                            if (!grid.TryGetValue(key, out List<Collider2D> cell)) grid[key] = cell = new List<Collider2D>();
+                            cell.Add(c);
+                        }
+                }
+                if (!want) loose.Add(c);
+            }
+            all.RemoveRange(kept, all.Count - kept);
+        }
+
+        private static void Ungrid(Collider2D c)
+        {
+            c.gridded = false;
+            for (int x = c.cx0; x <= c.cx1; x++)
+                for (int y = c.cy0; y <= c.cy1; y++)
+                    if (grid.TryGetValue(Key(x, y), out List<Collider2D> cell)) cell.Remove(c);
+        }
+
+        // Colliders made since the last refresh are looked at by every query until the next one.
+        internal static void Added(Collider2D c) => loose.Add(c);
+
         // One fixed step: move the bodies, then report triggers that started to overlap.
         internal static void Simulate()
         {
             Collider2D.bodyVersion++;
             Rigidbody2D.All.RemoveAll(b => b == null);
-            Collider2D.All.RemoveAll(c => c == null);
             float dt = Time.fixedDeltaTime;
             foreach (Rigidbody2D b in Rigidbody2D.All.ToArray())
             {
@@ -232,29 +333,23 @@ namespace UnityEngine
                 }
             }
 
-            live.Clear();
-            liveShapes.Clear();
-            foreach (Collider2D c in Collider2D.All)
-            {
-                if (ReferenceEquals(c.gameObject, null) || !c.InWorld) continue;
-                live.Add(c);
-                liveShapes.Add(c.Shape);
-            }
-
+            epoch++;
+            Refresh();
             var now = new HashSet<long>();
             entered.Clear();
-            for (int i = 0; i < live.Count; i++)
+            foreach (Collider2D a in Collider2D.All.ToArray())
             {
-                Collider2D a = live[i];
-                if (!a.isTrigger) continue;
+                if (!a.isTrigger || ReferenceEquals(a.gameObject, null) || !a.InWorld) continue;
+                Shape2D sa = a.Shape;
                 Rigidbody2D ab = a.Body;
-                for (int j = 0; j < live.Count; j++)
+                Gather(sa.c.x - sa.ex, sa.c.y - sa.ey, sa.c.x + sa.ex, sa.c.y + sa.ey);
+                foreach (Collider2D o in candidates)
                 {
-                    Collider2D o = live[j];
-                    if (j == i || (o.isTrigger && j < i)) continue;
-                    Rigidbody2D ob = o.Body;
-                    if (ReferenceEquals(ab, ob)) continue;
-                    if (!BoundsOverlap(liveShapes[i], liveShapes[j]) || !Overlap(liveShapes[i], liveShapes[j])) continue;
+                    // A pair of triggers is handled once, from the one with the smaller id.
+                    if (ReferenceEquals(o, a) || (o.isTrigger && o.id < a.id)) continue;
+                    if (ReferenceEquals(ab, o.Body)) continue;
+                    Shape2D so = o.Shape;
+                    if (!BoundsOverlap(sa, so) || !o.InWorld || !Overlap(sa, so)) continue;
                     long key = a.id < o.id ? ((long)a.id << 32) | (uint)o.id : ((long)o.id << 32) | (uint)a.id;
                     now.Add(key);
                     if (!touching.Contains(key)) { entered.Add(a); entered.Add(o); }
@@ -271,7 +366,7 @@ namespace UnityEngine
             }
         }
 
-        // Geometry (static so it can be checked on its own).
+        // Geometry.
 
         internal static Shape2D Circle(Vector2 c, float r) => new Shape2D { c = c, r = r, ex = r, ey = r };
 
@@ -296,8 +391,8 @@ namespace UnityEngine
         internal static bool Overlap(in Shape2D a, in Shape2D b)
         {
             if (!a.box && !b.box) return (a.c - b.c).sqrMagnitude <= (a.r + b.r) * (a.r + b.r);
-            if (a.box && !b.box) return (ClosestPoint(a, b.c) - b.c).sqrMagnitude <= b.r * b.r;
-            if (!a.box) return (ClosestPoint(b, a.c) - a.c).sqrMagnitude <= a.r * a.r;
+            if (a.box && !b.box) return SqDistance(a, b.c) <= b.r * b.r;
+            if (!a.box) return SqDistance(b, a.c) <= a.r * a.r;
             Vector2 d = b.c - a.c;
             return !Separated(a, b, d, a.ux) && !Separated(a, b, d, a.uy) && !Separated(a, b, d, b.ux) && !Separated(a, b, d, b.uy);
         }
@@ -307,6 +402,21 @@ namespace UnityEngine
             float ra = a.hx * Math.Abs(Vector2.Dot(a.ux, axis)) + a.hy * Math.Abs(Vector2.Dot(a.uy, axis));
             float rb = b.hx * Math.Abs(Vector2.Dot(b.ux, axis)) + b.hy * Math.Abs(Vector2.Dot(b.uy, axis));
             return Math.Abs(Vector2.Dot(d, axis)) > ra + rb;
+        }
+
+        // Squared distance from p to the shape (0 inside), measured in the box's own frame so that
+        // points inside give exactly 0.
+        internal static float SqDistance(in Shape2D s, Vector2 p)
+        {
+            Vector2 d = p - s.c;
+            if (!s.box)
+            {
+                float m = d.magnitude - s.r;
+                return m <= 0f ? 0f : m * m;
+            }
+            float x = Vector2.Dot(d, s.ux), y = Vector2.Dot(d, s.uy);
+            float ox = Math.Max(Math.Abs(x) - s.hx, 0f), oy = Math.Max(Math.Abs(y) - s.hy, 0f);
+            return ox * ox + oy * oy;
         }
 
         // The point of the shape nearest to p (p itself when inside).
@@ -328,7 +438,7 @@ namespace UnityEngine
         internal static bool CastShape(in Shape2D s, Vector2 o, Vector2 d, float length, float radius, out float t)
         {
             t = 0f;
-            if ((ClosestPoint(s, o) - o).sqrMagnitude <= radius * radius) return true;
+            if (SqDistance(s, o) <= radius * radius) return true;
             if (length <= 0f) return false;
             if (!s.box) return RayCircle(o - s.c, d, s.r + radius, length, out t);
 
