@@ -53,7 +53,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         private static readonly List<(Object target, float at)> Destroys = new List<(Object, float)>();
         private static float fixedTime;
-        private static Button pointed;
+        private static Button pointed, clicked;
         private static Dictionary<FieldInfo, object> initialStatics;
 
         // ---- what the start and the tests call ----
@@ -62,6 +62,7 @@ namespace UnityEngine
 
         // Begins a fresh run of the program at the named scene: a new world, time from zero, the game's
         // static fields back at their first values, PlayerPrefs read anew, then the start-up methods.
+        // The frame count runs on, so no key press stamped in an earlier run falls due in this one.
         public static void Start(string scene)
         {
             foreach (GameObject go in AllGameObjects().ToList())
@@ -74,8 +75,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Destroys.Clear();
             PendingScene = null;
-            pointed = null;
-            Frame = 0;
+            pointed = clicked = null;
             fixedTime = 0f;
             Time.timeScale = 1f;
             Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
@@ -129,7 +129,8 @@ namespace UnityEngine
             if (missing != null) return missing;
             if (EventSystem.current == null) return "cannot click '" + text + "': no EventSystem";
             if (!pointed.interactable) return "cannot click '" + pointed.name + "': not interactable";
-            pointed.onClick.Invoke();
+            // The click is handled within the next frame, after Update, as the event system's turn.
+            clicked = pointed;
             Step();
             return null;
         }
@@ -197,6 +198,13 @@ namespace UnityEngine
                 Physics2D.Simulate();
             }
             Call(m => m.Update);
+            if (clicked != null)
+            {
+                Button button = clicked;
+                clicked = null;
+                try { button.onClick.Invoke(); }
+                catch (Exception e) { Debug.LogError(e); }
+            }
             RunCoroutines(false);
             Call(m => m.LateUpdate);
             RunCoroutines(true);
