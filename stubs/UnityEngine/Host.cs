@@ -81,6 +81,7 @@ namespace UnityEngine
             Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
             foreach (string key in new[] { "w", "a", "s", "d", "e", "esc", "mouse" }) InputState.SetKey(key, false);
             PlayerPrefs.Forget();
+            SceneManager.ForgetHandlers();
             ResetGameStatics();
             Running = true;
             QuitRequested = false;

@@ -56,6 +56,8 @@ namespace UnityEngine.SceneManagement
             Host.PendingScene = sceneName;
         }
 
+        internal static void ForgetHandlers() { sceneLoaded = null; activeSceneChanged = null; }
+
         internal static void RaiseLoaded(string previous, string next)
         {
             activeSceneChanged?.Invoke(new Scene { name = previous }, new Scene { name = next });
