@@ -313,11 +313,17 @@ namespace UnityEngine
         // Colliders made since the last refresh are looked at by every query until the next one.
         internal static void Added(Collider2D c) => loose.Add(c);
 
-        // One fixed step: move the bodies, then report triggers that started to overlap.
+        // One fixed step: move the bodies, then report triggers that started to overlap. A pair that
+        // already overlaps as the step begins (a trigger made or placed on a collider since the last
+        // step) counts too, even when the move parts it.
         internal static void Simulate()
         {
             Collider2D.bodyVersion++;
             Rigidbody2D.All.RemoveAll(b => b == null);
+            entered.Clear();
+            epoch++;
+            HashSet<long> start = Touching(touching);
+            start.UnionWith(touching);
             float dt = Time.fixedDeltaTime;
             foreach (Rigidbody2D b in Rigidbody2D.All.ToArray())
             {
@@ -334,9 +340,22 @@ namespace UnityEngine
             }
 
             epoch++;
+            touching = Touching(start);
+
+            Collider2D[] pairs = entered.ToArray();
+            for (int k = 0; k + 1 < pairs.Length; k += 2)
+            {
+                Collider2D trigger = pairs[k], other = pairs[k + 1];
+                if (trigger != null && other != null) Host.Send(trigger.gameObject, "OnTriggerEnter2D", other);
+                if (trigger != null && other != null) Host.Send(other.gameObject, "OnTriggerEnter2D", trigger);
+            }
+        }
+
+        // The overlapping trigger pairs now; those not in known are added to entered.
+        private static HashSet<long> Touching(HashSet<long> known)
+        {
             Refresh();
             var now = new HashSet<long>();
-            entered.Clear();
             foreach (Collider2D a in Collider2D.All.ToArray())
             {
                 if (!a.isTrigger || ReferenceEquals(a.gameObject, null) || !a.InWorld) continue;
@@ -352,18 +371,10 @@ namespace UnityEngine
                     if (!BoundsOverlap(sa, so) || !o.InWorld || !Overlap(sa, so)) continue;
                     long key = a.id < o.id ? ((long)a.id << 32) | (uint)o.id : ((long)o.id << 32) | (uint)a.id;
                     now.Add(key);
-                    if (!touching.Contains(key)) { entered.Add(a); entered.Add(o); }
+                    if (!known.Contains(key)) { entered.Add(a); entered.Add(o); }
                 }
             }
-            touching = now;
-
-            Collider2D[] pairs = entered.ToArray();
-            for (int k = 0; k + 1 < pairs.Length; k += 2)
-            {
-                Collider2D trigger = pairs[k], other = pairs[k + 1];
-                if (trigger != null && other != null) Host.Send(trigger.gameObject, "OnTriggerEnter2D", other);
-                if (trigger != null && other != null) Host.Send(other.gameObject, "OnTriggerEnter2D", trigger);
-            }
+            return now;
         }
 
         // Geometry.
