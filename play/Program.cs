@@ -14,7 +14,9 @@ public static class Program
         {
             int comment = line.IndexOf('#');
             string[] words = (comment >= 0 ? line.Substring(0, comment) : line).Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length > 0) Report(Run(words[0], words.Length > 1 ? words[1].Trim() : ""));
+            if (words.Length == 0) continue;
+            try { Report(Run(words[0], words.Length > 1 ? words[1].Trim() : "")); }
+            catch (Exception e) when (e is FormatException || e is ArgumentException) { Report("bad command: " + line.Trim()); }
         }
         Host.Quit();
     }

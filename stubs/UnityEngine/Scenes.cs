@@ -77,9 +77,13 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message, Object context = null) => Console.Error.WriteLine(message);
-        public static void LogWarning(object message, Object context = null) => Console.Error.WriteLine("Warning: " + message);
-        public static void LogError(object message, Object context = null) => Console.Error.WriteLine("Error: " + message);
+        public static void Log(object message, Object context = null) => Write("", message);
+        public static void LogWarning(object message, Object context = null) => Write("Warning: ", message);
+        public static void LogError(object message, Object context = null) => Write("Error: ", message);
+
+        // One line each, so an exception's stack trace is folded onto its line.
+        private static void Write(string level, object message) =>
+            Console.Error.WriteLine(level + string.Join(" | ", (message?.ToString() ?? "Null").Split('\n', StringSplitOptions.TrimEntries)));
     }
 
     public static class PlayerPrefs
