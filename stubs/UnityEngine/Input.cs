@@ -57,18 +57,6 @@ namespace UnityEngine.InputSystem
 
     internal static class InputState
     {
-        // Host key names, as the typed commands spell them.
-        private static readonly Dictionary<string, ButtonControl> keys = new Dictionary<string, ButtonControl>
-        {
-            ["w"] = Keyboard.instance.wKey,
-            ["a"] = Keyboard.instance.aKey,
-            ["s"] = Keyboard.instance.sKey,
-            ["d"] = Keyboard.instance.dKey,
-            ["e"] = Keyboard.instance.eKey,
-            ["esc"] = Keyboard.instance.escapeKey,
-            ["mouse"] = Mouse.instance.leftButton,
-        };
-
         // Binding paths, as .inputactions files spell them.
         private static readonly Dictionary<string, ButtonControl> paths = new Dictionary<string, ButtonControl>(StringComparer.OrdinalIgnoreCase)
         {
@@ -81,12 +69,12 @@ namespace UnityEngine.InputSystem
             ["<Mouse>/leftButton"] = Mouse.instance.leftButton,
         };
 
+        // Host key names, as the typed commands spell them: w a s d e esc mouse.
         internal static void SetKey(string key, bool down)
         {
-            if (key == null || !keys.TryGetValue(key, out ButtonControl control))
-            {
-                throw new ArgumentException($"Unknown key '{key}'.", nameof(key));
-            }
+            string path = key == "mouse" ? "<Mouse>/leftButton" : "<Keyboard>/" + (key == "esc" ? "escape" : key);
+            ButtonControl control = FindControl(path);
+            if (control == null) throw new ArgumentException($"Unknown key '{key}'.", nameof(key));
             control.Set(down);
         }
 
@@ -129,7 +117,7 @@ namespace UnityEngine.InputSystem
                 {
                     foreach (JsonElement action in actionList.EnumerateArray())
                     {
-                        mapActions.Add(new InputAction(mapName, GetString(action, "name") ?? "", GetString(action, "id")));
+                        mapActions.Add(new InputAction(mapName, GetString(action, "name") ?? ""));
                     }
                 }
 
@@ -170,25 +158,10 @@ namespace UnityEngine.InputSystem
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {
-            InputAction found = null;
-            if (actionNameOrId != null)
-            {
-                int slash = actionNameOrId.IndexOf('/');
-                string mapName = slash >= 0 ? actionNameOrId.Substring(0, slash) : null;
-                string actionName = slash >= 0 ? actionNameOrId.Substring(slash + 1) : actionNameOrId;
-                foreach (InputAction action in actions)
-                {
-                    bool mapMatches = mapName == null || string.Equals(action.mapName, mapName, StringComparison.OrdinalIgnoreCase);
-                    bool nameMatches = string.Equals(action.name, actionName, StringComparison.OrdinalIgnoreCase) ||
-                                       (mapName == null && action.id != null && string.Equals(action.id.Trim('{', '}'), actionName.Trim('{', '}'), StringComparison.OrdinalIgnoreCase));
-                    if (mapMatches && nameMatches)
-                    {
-                        found = action;
-                        break;
-                    }
-                }
-            }
-
+            // "Map/Action", or an action name searched in every map.
+            int slash = actionNameOrId.IndexOf('/');
+            string mapName = slash >= 0 ? actionNameOrId.Substring(0, slash) : null;
+            InputAction found = FindInMap(actions, actionNameOrId.Substring(slash + 1), mapName);
             if (found == null && throwIfNotFound)
             {
                 throw new ArgumentException($"No action '{actionNameOrId}' in asset '{name}'.", nameof(actionNameOrId));
@@ -196,12 +169,12 @@ namespace UnityEngine.InputSystem
             return found;
         }
 
-        private static InputAction FindInMap(List<InputAction> mapActions, string nameOrId)
+        private static InputAction FindInMap(List<InputAction> mapActions, string actionName, string mapName = null)
         {
             foreach (InputAction action in mapActions)
             {
-                if (string.Equals(action.name, nameOrId, StringComparison.OrdinalIgnoreCase) ||
-                    (action.id != null && string.Equals(action.id, nameOrId, StringComparison.OrdinalIgnoreCase)))
+                if (string.Equals(action.name, actionName, StringComparison.OrdinalIgnoreCase) &&
+                    (mapName == null || string.Equals(action.mapName, mapName, StringComparison.OrdinalIgnoreCase)))
                 {
                     return action;
                 }
@@ -271,17 +244,15 @@ namespace UnityEngine.InputSystem
         }
 
         internal readonly string mapName;
-        internal readonly string id;
         internal readonly List<Composite> composites = new List<Composite>();
 
         public string name { get; }
         public bool enabled { get; private set; }
 
-        internal InputAction(string mapName, string name, string id)
+        internal InputAction(string mapName, string name)
         {
             this.mapName = mapName;
             this.name = name;
-            this.id = id;
         }
 
         public void Enable() => enabled = true;
