@@ -79,7 +79,7 @@ namespace UnityEngine
             fixedTime = 0f;
             Time.timeScale = 1f;
             Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
-            foreach (string key in new[] { "w", "a", "s", "d", "e", "esc", "mouse" }) InputState.SetKey(key, false);
+            InputState.ReleaseAll();
             PlayerPrefs.Forget();
             SceneManager.ForgetHandlers();
             ResetGameStatics();

@@ -78,6 +78,11 @@ namespace UnityEngine.InputSystem
             control.Set(down);
         }
 
+        internal static void ReleaseAll()
+        {
+            foreach (ButtonControl control in paths.Values) control.Set(false);
+        }
+
         internal static ButtonControl FindControl(string path)
         {
             return path != null && paths.TryGetValue(path, out ButtonControl control) ? control : null;
