@@ -140,7 +140,7 @@ namespace UnityEngine.UI
 
         public float value
         {
-            get => whole ? Mathf.Round(stored) : stored;
+            get => stored;
             set => Set(value);
         }
 
