@@ -34,8 +34,9 @@ public sealed class FuelPickup : MonoBehaviour
 
         FuelHud hud = FuelHud.Instance;
 
-        // The HUD is told only when this pickup enters or leaves range, not every frame.
-        if (hud != null && playerIsNear != wasInRange)
+        // The HUD is told every frame while this pickup is in range, and once when it leaves, so
+        // the shared prompt comes back after another pickup in range hid it.
+        if (hud != null && (playerIsNear || wasInRange))
         {
             hud.SetPickupPrompt(playerIsNear);
         }

@@ -87,20 +87,21 @@ public sealed class HitVisualEffects2D : MonoBehaviour
             // The mark sits on the facing side but slightly inside the body. This visibly
             // belongs to the character sprite instead of drawing above the head.
             Bounds localBounds = targetRenderer.sprite.bounds;
-            // This vector points from the given point towards the target. If the two coincide, it
+            // This vector points from the target towards the given point. If the two coincide, it
             // falls back to up.
-            Vector2 awayFromAttacker = (Vector2)target.position - point;
-            if (awayFromAttacker.sqrMagnitude < 0.0001f) awayFromAttacker = Vector2.up;
+            Vector2 towardAttacker = point - (Vector2)target.position;
+            if (towardAttacker.sqrMagnitude < 0.0001f) towardAttacker = Vector2.up;
 
-            Vector3 localDirection = parent.InverseTransformDirection(awayFromAttacker.normalized);
-            // flipX and flipY mirror only the drawn sprite, not the transform, so the offset is
-            // mirrored on the same axis.
-            if (targetRenderer.flipX) localDirection.x = -localDirection.x;
-            if (targetRenderer.flipY) localDirection.y = -localDirection.y;
+            Vector3 localDirection = parent.InverseTransformDirection(towardAttacker.normalized);
+            // flipX and flipY mirror only the drawn sprite, not the transform or the mark parented
+            // to it, so the sprite's centre is mirrored on the same axis and the direction is not.
+            Vector3 drawnCentre = localBounds.center;
+            if (targetRenderer.flipX) drawnCentre.x = -drawnCentre.x;
+            if (targetRenderer.flipY) drawnCentre.y = -drawnCentre.y;
 
             // The offset is 28% of the sprite's half-extents. A half-extent of 0.5 and a direction
-            // of (1, 0) give 0.14 along x from the bounds centre.
-            localPoint = localBounds.center + new Vector3(
+            // of (1, 0) give 0.14 along x from the drawn centre.
+            localPoint = drawnCentre + new Vector3(
                 localDirection.x * localBounds.extents.x * 0.28f,
                 localDirection.y * localBounds.extents.y * 0.28f,
                 0f);
@@ -285,6 +286,8 @@ public sealed class HitVisualEffects2D : MonoBehaviour
         Vector3 movement,
         float duration)
     {
+        // As in HoldAndFade, the drip does not rely on this coroutine alone to be destroyed.
+        Destroy(drip, duration);
         float elapsed = 0f;
         Vector3 start = drip.transform.localPosition;
 
@@ -343,6 +346,9 @@ public sealed class HitVisualEffects2D : MonoBehaviour
         float holdDuration,
         float fadeDuration)
     {
+        // This coroutine stops when the target is destroyed or deactivated, so the item also has
+        // a destroy timer of its own.
+        Destroy(item, holdDuration + fadeDuration);
         yield return new WaitForSeconds(holdDuration);
 
         float elapsed = 0f;
@@ -363,6 +369,9 @@ public sealed class HitVisualEffects2D : MonoBehaviour
         Vector2 velocity,
         float duration)
     {
+        // Flecks have no parent, so this timer removes them even when the target is destroyed or
+        // deactivated first and the coroutine stops with it.
+        Destroy(item, duration);
         float elapsed = 0f;
         Vector3 initialScale = item.transform.localScale;
 

@@ -90,7 +90,7 @@ public sealed class MenuButtonHoverEffect : MonoBehaviour, IPointerEnterHandler,
 
     private void Update()
     {
-        if (frameRect == null || frameGroup == null || overlay == null)
+        if (frameRect == null)
         {
             return;
         }
@@ -110,7 +110,7 @@ public sealed class MenuButtonHoverEffect : MonoBehaviour, IPointerEnterHandler,
         currentAlpha = Mathf.Lerp(currentAlpha, targetAlpha, SmoothingFactor);
         // This maps the overlay alpha range 0..0.13 onto 0..1, so the frame is fully visible
         // exactly when the tint reaches its hover value.
-        frameGroup.alpha = Mathf.Clamp01(currentAlpha / 0.13f);
-        overlay.color = new Color(0.52f, 0.045f, 0.025f, currentAlpha);
+        if (frameGroup != null) frameGroup.alpha = Mathf.Clamp01(currentAlpha / 0.13f);
+        if (overlay != null) overlay.color = new Color(0.52f, 0.045f, 0.025f, currentAlpha);
     }
 }

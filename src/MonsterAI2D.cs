@@ -247,7 +247,7 @@ public sealed class MonsterAI2D : MonoBehaviour
     {
         if (hit.collider == null) return false;
         // The player and this monster's own colliders are never treated as obstacles.
-        if (hit.collider.GetComponentInParent<PlayerCombat2D>() == player) return false;
+        if (player != null && hit.collider.GetComponentInParent<PlayerCombat2D>() == player) return false;
         if (hit.collider.GetComponentInParent<MonsterAI2D>() == this) return false;
         return true;
     }

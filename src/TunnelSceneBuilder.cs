@@ -408,7 +408,7 @@ public sealed class TunnelSceneBuilder : MonoBehaviour
         Rect(root, "North Wall East End",         new Vector2(33f,  7.45f),  new Vector2(10f,   0.8f), wall, 4, 0f, true);
         Rect(root, "South Wall West End",         new Vector2(-34f,-7.45f),  new Vector2(10f,   0.8f), wall, 4, 0f, true);
         Rect(root, "South Wall Middle West",      new Vector2(-4f, -7.45f),  new Vector2(17f,   0.8f), wall, 4, 0f, true);
-        Rect(root, "South Wall Entrance Gap Closure",new Vector2(-20f, -7.45f), new Vector2(15.8f, 0.8f), wall, 4, 0f, true);
+        Rect(root, "South Wall Entrance Gap Closure",new Vector2(-28f, -7.45f), new Vector2(2f, 0.8f), wall, 4, 0f, true);
         Rect(root, "South Wall East End",         new Vector2(35f, -7.45f),  new Vector2(7f,    0.8f), wall, 4, 0f, true);
         // The west outer wall is split into an upper and a lower piece. Each is 4.2 tall and
         // centred at ±5.35, which leaves an opening for |y| < 3.25 into the vestibule whose walls

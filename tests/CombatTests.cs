@@ -139,6 +139,7 @@ public class CombatTests : Play
         patrol[0].TakeDamage(10f);
         Host.Wait(0.1f);
         Assert.Equal(9, Mutants("Tunnel Mutant").Length);
+        patrol[1].TakeDamage(0.5f);
 
         Host.Hold("a", 1f);
         WaitForScene("SampleScene");
@@ -146,12 +147,15 @@ public class CombatTests : Play
         Assert.Equal("", Host.Find("Tunnel Mutant - Patrol"));
         GameObject group = GameObject.Find("Persistent Tunnel Mutant Group");
         Assert.NotNull(group);
+        // The hit mark's 7.6 s run out while its mutant is hidden, and it is gone on return.
+        Host.Wait(8f);
 
         Host.Hold("w", 2f);
         WaitForScene("TunnelScene");
         Host.Wait(0.5f);
         Assert.Equal(patrol.Skip(1).OrderBy(m => m.name), Mutants("Tunnel Mutant"));
         Assert.Equal(9, Host.Find("Tunnel Mutant - Patrol").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+        Assert.Equal(0, Marks(patrol[1]));
 
         Assert.Null(Host.Click("Pause"));
         Assert.Null(Host.Click("В ГЛАВНОЕ МЕНЮ"));
@@ -257,7 +261,9 @@ public class CombatTests : Play
         striker.TakeDamage(1f, Vector2.zero);
         Assert.Equal(1, MonsterAI2D.TotalKills);
         Assert.Equal(marks, Marks(striker));
+        // The flecks of the killing blow have no parent, and they go with the rest.
         Host.Wait(0.7f);
+        Assert.Equal("", Host.Find("Pixel Impact Fleck"));
 
         // All minimums: health 1, detection 0.5 (the player 0.45 away is seen), damage 0.1 doubled.
         float health = PlayerCombat2D.CurrentHealth;
@@ -310,7 +316,7 @@ public class CombatTests : Play
     }
 
     [Fact]
-    public void ThePlayersRejectedHitsInvulnerableNonPositiveOrAfterTheRunEndedChangeNothing()
+    public void ThePlayersHitsMarkTheSideFacingTheAttackerAndRejectedOnesInvulnerableNonPositiveOrAfterTheRunEndedChangeNothing()
     {
         NewGame();
         PlayerCombat2D player = Object.FindFirstObjectByType<PlayerCombat2D>();
@@ -334,11 +340,16 @@ public class CombatTests : Play
         Host.Wait(0.1f);
         Rejected(-5f);
         Rejected(0f);
-        // The window is over, and the non-positive hits opened none.
+        // The window is over, and the non-positive hits opened none. Facing left flips the sprite,
+        // and each mark still sits on the side facing the attacker at x = 1.
+        Host.Hold("a", 0.1f);
+        Assert.True(player.GetComponent<SpriteRenderer>().flipX);
         float health = PlayerCombat2D.CurrentHealth;
         player.TakeDamage(10f, new Vector2(1f, 0f));
         Assert.Equal(health - 10f, PlayerCombat2D.CurrentHealth);
         Assert.Equal(2, Marks(player));
+        Assert.All(player.GetComponentsInChildren<Transform>(true).Where(t => t.name == "Pixel Impact Mark"),
+            mark => Assert.True(mark.position.x > player.transform.position.x));
         Host.Wait(0.7f);
 
         OxygenSystem.RestoreSaveState(0.5f, 600f);

@@ -50,6 +50,8 @@ public class TunnelTests : Play
         for (int i = 1; i <= 9; i++)
             Assert.Equal(Position("FuelSpawn_0" + i), Position("Fuel Canister 0" + i));
         Assert.NotNull(GameObject.Find("Gas Mask Visual"));
+        // The south-west maintenance room opens between its door jambs onto its exit sign.
+        Assert.Null(Physics2D.CircleCast(new Vector2(-19f, -5f), 0.3f, Vector2.down, 11.8f).collider);
 
         float air = OxygenSystem.CurrentOxygenPercent;
         Host.Hold("d", 1f);
