@@ -98,16 +98,16 @@ public sealed class MenuButtonHoverEffect : MonoBehaviour, IPointerEnterHandler,
         // Exponential smoothing driven by unscaled time, so the animation runs at the same pace at
         // any frame rate and still runs while Time.timeScale is 0. At 60 fps the factor is 1 -
         // e^(-16 * 0.0167) ≈ 0.23 of the remaining gap per frame.
-        float SmoothingFactor = 1f - Mathf.Exp(-AnimationSpeed * Time.unscaledDeltaTime);
+        float smoothingFactor = 1f - Mathf.Exp(-AnimationSpeed * Time.unscaledDeltaTime);
         // The current factor is read back from the transform, not stored. The Max guard avoids
         // dividing by a zero base scale.
         float currentScaleFactor = Mathf.Lerp(
             frameRect.localScale.x / Mathf.Max(0.0001f, baseScale.x),
             targetScale,
-            SmoothingFactor);
+            smoothingFactor);
 
         frameRect.localScale = baseScale * currentScaleFactor;
-        currentAlpha = Mathf.Lerp(currentAlpha, targetAlpha, SmoothingFactor);
+        currentAlpha = Mathf.Lerp(currentAlpha, targetAlpha, smoothingFactor);
         // This maps the overlay alpha range 0..0.13 onto 0..1, so the frame is fully visible
         // exactly when the tint reaches its hover value.
         if (frameGroup != null) frameGroup.alpha = Mathf.Clamp01(currentAlpha / 0.13f);

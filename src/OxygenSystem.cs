@@ -724,11 +724,11 @@ public sealed class OxygenSystem : MonoBehaviour
         }
 
         // This uses the same 1 percent threshold as the death check in Update.
-        bool fuelDepleted = CurrentOxygenPercent <= 1f;
+        bool oxygenDepleted = CurrentOxygenPercent <= 1f;
 
         // No gray screen overlays/filters. Only the terminal no-air state turns the
         // whole screen black to represent the player's death.
-        lowOxygenTint.color = fuelDepleted
+        lowOxygenTint.color = oxygenDepleted
             ? new Color(0f, 0f, 0f, 1f)
             : new Color(0f, 0f, 0f, 0f);
         // The vignette is always kept fully transparent.

@@ -365,7 +365,7 @@ public sealed class TunnelSceneBuilder : MonoBehaviour
     private static void BuildTrack(Transform root)
     {
         Color rail     = new Color32(112, 116, 109, 255);
-        Color ruststripe = new Color32(119, 69,  46,  255);
+        Color rustStripe = new Color32(119, 69,  46,  255);
         Color sleeper  = new Color32(72, 54,  43,  255);
 
         // This builds 73 sleepers at integer x from -36 to 36. The name uses index + 37 with two
@@ -388,8 +388,8 @@ public sealed class TunnelSceneBuilder : MonoBehaviour
         // Rails 74 units long and centred at 0 span -37..37, one unit past the outermost sleepers.
         Rect(root, "Rail Left",        new Vector2(0f, -0.76f), new Vector2(74f, 0.14f), rail,      -7);
         Rect(root, "Rail Right",       new Vector2(0f,  0.76f), new Vector2(74f, 0.14f), rail,      -7);
-        Rect(root, "Rail Rust Left",   new Vector2(0f, -0.65f), new Vector2(74f, 0.035f), ruststripe, -6);
-        Rect(root, "Rail Rust Right",  new Vector2(0f,  0.87f), new Vector2(74f, 0.035f), ruststripe, -6);
+        Rect(root, "Rail Rust Left",   new Vector2(0f, -0.65f), new Vector2(74f, 0.035f), rustStripe, -6);
+        Rect(root, "Rail Rust Right",  new Vector2(0f,  0.87f), new Vector2(74f, 0.035f), rustStripe, -6);
         Rect(root, "Bent Rail Segment",new Vector2(28.5f, -0.76f), new Vector2(2.2f, 0.14f),
             new Color32(73, 81, 78, 255), -6, 3f);
 
@@ -714,8 +714,8 @@ public sealed class TunnelSceneBuilder : MonoBehaviour
     {
         CreateGlobalTunnelLight(root);
 
-        Color coldBulb   = new Color32(193, 139, 78, 255);
-        Color warmBulb   = new Color32(99, 145, 157, 255);
+        Color warmBulb   = new Color32(193, 139, 78, 255);
+        Color coldBulb   = new Color32(99, 145, 157, 255);
 
         float[] coldX =
         {
@@ -732,7 +732,7 @@ public sealed class TunnelSceneBuilder : MonoBehaviour
 
             Rect(root, "Cold Ceiling Lamp " + index,
                 new Vector2(x, 6.4f), new Vector2(0.82f, 0.18f),
-                warmBulb, 12);
+                coldBulb, 12);
 
             Rect(root, "Lamp Housing " + index,
                 new Vector2(x, 6.62f), new Vector2(1.12f, 0.22f),
@@ -760,7 +760,7 @@ public sealed class TunnelSceneBuilder : MonoBehaviour
 
             Rect(root, "Emergency Amber Lamp " + index,
                 new Vector2(x, -6.25f), new Vector2(0.72f, 0.16f),
-                coldBulb, 12);
+                warmBulb, 12);
 
             CreatePointLight(root, "Emergency Lamp Light " + index,
                 new Vector2(x, -5.55f), new Color(1f, 0.58f, 0.28f),
@@ -776,9 +776,9 @@ public sealed class TunnelSceneBuilder : MonoBehaviour
         Glow(root, "Abandoned Room Weak Amber Pool", new Vector2(28f, -14f), new Vector2(7f, 4f),
             new Color(0.62f, 0.31f, 0.16f, 0.12f), -14);
 
-        Rect(root, "West Room Ceiling Lamp", new Vector2(-21f, 14.6f), new Vector2(0.7f, 0.15f), coldBulb, 12);
-        Rect(root, "Vent Room Ceiling Lamp", new Vector2(20f, 18.2f),  new Vector2(0.8f, 0.15f), warmBulb, 12);
-        Rect(root, "Maintenance Room Ceiling Lamp", new Vector2(-19f, -16.8f), new Vector2(0.7f, 0.15f), coldBulb, 12);
+        Rect(root, "West Room Ceiling Lamp", new Vector2(-21f, 14.6f), new Vector2(0.7f, 0.15f), warmBulb, 12);
+        Rect(root, "Vent Room Ceiling Lamp", new Vector2(20f, 18.2f),  new Vector2(0.8f, 0.15f), coldBulb, 12);
+        Rect(root, "Maintenance Room Ceiling Lamp", new Vector2(-19f, -16.8f), new Vector2(0.7f, 0.15f), warmBulb, 12);
     }
 
     /// <summary>
