@@ -56,7 +56,7 @@ public sealed class GameOverEndingSequence : MonoBehaviour
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         canvas.overrideSorting = true;
         // 32767 is the highest sorting order, placing this canvas above the HUD's 100.
-        canvas.sortingOrder = 32767;
+        canvas.sortingOrder = short.MaxValue;
 
         CanvasScaler scaler = canvasObject.AddComponent<CanvasScaler>();
         scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;

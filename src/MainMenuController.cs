@@ -215,8 +215,7 @@ public sealed class MainMenuController : MonoBehaviour
         // Transparent hit areas over the labels painted in the background.
         CreateHotspotButton("НОВАЯ ИГРА", new Vector2(414, 620), new Vector2(520, 92), true, StartNewGame);
         var continueButton = CreateHotspotButton("ПРОДОЛЖИТЬ", new Vector2(414, 505), new Vector2(520, 92), false, ContinueGame);
-        bool continueAvailable = MetroSaveSystem.HasSave;
-        continueButton.interactable = continueAvailable;
+        continueButton.interactable = MetroSaveSystem.HasSave;
         CreateHotspotButton("НАСТРОЙКИ", new Vector2(414, 400), new Vector2(520, 92), false, ToggleSettings);
         CreateHotspotButton("ВЫХОД", new Vector2(414, 292), new Vector2(520, 92), false, QuitGame);
     }

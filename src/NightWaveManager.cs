@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 [DisallowMultipleComponent]
 public sealed class NightWaveManager : MonoBehaviour
@@ -373,7 +372,7 @@ public sealed class NightWaveManager : MonoBehaviour
             Vector2 candidate = shuffled[i];
             // Nothing spawns within 12 units of the player.
             if (playerTransform != null &&
-                Vector2.Distance(candidate, (Vector2)playerTransform.position) < 12f)
+                Vector2.Distance(candidate, playerTransform.position) < 12f)
                 continue;
 
             if (!IsTunnelSpawnPositionClear(candidate, playerTransform))

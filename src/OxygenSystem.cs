@@ -459,7 +459,7 @@ public sealed class OxygenSystem : MonoBehaviour
         oxygenFill.type = Image.Type.Simple;
         oxygenFill.color = new Color(0.54f, 0.72f, 0.48f, 1f);
         oxygenFill.raycastTarget = false;
-        this.oxygenFillRect = fillRect;
+        oxygenFillRect = fillRect;
         // The anchors are set again here so the fill pins to the left edge and sizeDelta alone
         // drives its width. 246 is the 250 background width minus the 2-unit inset on each side,
         // so half the air gives a width of 123.
@@ -496,7 +496,7 @@ public sealed class OxygenSystem : MonoBehaviour
         lowOxygenTint.color = new Color(0.025f, 0.035f, 0.045f, 0f);
         lowOxygenTint.raycastTarget = false;
 
-                var vignetteObject = new GameObject("Low Oxygen Vignette");
+        var vignetteObject = new GameObject("Low Oxygen Vignette");
         vignetteObject.transform.SetParent(effectObject.transform, false);
         var vignetteRect = vignetteObject.AddComponent<RectTransform>();
         vignetteRect.anchorMin = Vector2.zero;

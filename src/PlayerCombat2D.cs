@@ -70,7 +70,7 @@ public sealed class PlayerCombat2D : MonoBehaviour
     {
         currentHealth = Mathf.Clamp(health, 0f, MaximumHealth);
         healthInitialized = true;
-        PlayerCombat2D combat = Object.FindFirstObjectByType<PlayerCombat2D>();
+        PlayerCombat2D combat = FindFirstObjectByType<PlayerCombat2D>();
         if (combat != null)
         {
             combat.UpdateHealthHud();

@@ -86,7 +86,7 @@ public sealed class StoryIntroController : MonoBehaviour
             Vector2.zero,
             new Vector2(1920.0f, 1080.0f),
             Color.black);
-        RectTransform backgroundRect = ((Graphic)background).rectTransform;
+        RectTransform backgroundRect = background.rectTransform;
         backgroundRect.anchorMin = Vector2.zero;
         backgroundRect.anchorMax = Vector2.one;
         backgroundRect.offsetMin = Vector2.zero;
